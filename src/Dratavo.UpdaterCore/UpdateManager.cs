@@ -162,6 +162,7 @@ namespace Dratavo.UpdaterCore
 			using (var stream = response.GetResponseStream())
 			using (var file = File.Create(package))
 			{
+				UpdateProgress = 0;
 				UpdateProgressMaximum = response.ContentLength;
 				IsProgressUnknown = false;
 				var buffer = new byte[81920];
