@@ -29,7 +29,7 @@ namespace Dratavo.Updater
 		public static Uri UpdaterUrl = new Uri("https://updates.example/osx/");
 		public static Uri AlternateUpdaterUrl = new Uri("https://updates-backup.example/osx/");
 		public static ReleaseTypes ReleaseType = ReleaseTypes.Release;
-		public static ReleaseTypes ActuaReleaseType = ReleaseTypes.Release;
+		public static ReleaseTypes ActualReleaseType = ReleaseTypes.Release;
 		public static string ApplicationPath = "/Applications/Dratavo.app"; 
 		public static bool IsTrayed = false;
 		public static bool ShowActivated = true;
@@ -69,7 +69,7 @@ namespace Dratavo.Updater
 				else if(arg.ToLowerInvariant().StartsWith("/actual="))
 				{
 					var strReleaseType = arg.Remove(0, "/actual=".Length);
-					ActuaReleaseType = (ReleaseTypes)Enum.Parse(typeof(ReleaseTypes), strReleaseType);
+					ActualReleaseType = (ReleaseTypes)Enum.Parse(typeof(ReleaseTypes), strReleaseType);
 				}
 				
 				//UpdateUrl
@@ -129,7 +129,7 @@ namespace Dratavo.Updater
 			UpdateManager.Instance.ExecutablePath = ApplicationPath;
 			
 			//asynchrnously check for updates
-			UpdateManager.Instance.MacCheckForUpdatesAsync(new[] { UpdaterUrl, AlternateUpdaterUrl }, ReleaseType, ActuaReleaseType);
+			UpdateManager.Instance.MacCheckForUpdatesAsync(new[] { UpdaterUrl, AlternateUpdaterUrl }, ReleaseType, ActualReleaseType);
 		}
 		
 		void Instance_UpdateAvailable (object sender, UpdateEventArgs e)
