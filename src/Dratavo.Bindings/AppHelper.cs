@@ -28,7 +28,7 @@ namespace Dratavo.Updater
 			}
 		}
 		
-		#region ??? Async
+		#region BeginInvoke
 		public static void BeginInvoke(Action action, string message = null)
 		{
 			BeginInvoke(DispatcherPriority.Normal, action, message);

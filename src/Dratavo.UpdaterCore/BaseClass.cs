@@ -47,7 +47,7 @@ namespace Dratavo.Updater
 
 		#endregion
 
-		#region DontRaiseEvent Methods
+		#region OnPropertyChanged Methods
 
 		protected virtual void OnPropertyChanged(string propertyName)
 		{
