@@ -52,7 +52,7 @@ namespace Dratavo.Updater
 			Args = NSProcessInfo.ProcessInfo.Arguments;
 			Args = Args.Skip(1).ToArray();
 			if(Args != null)
-				UpdateManager.Instance.Log("Starting updater with args: " + string.Join(",",Args.ToArray()));
+				UpdateManager.Instance.Log("Starting updater with args: " + string.Join(",",Args));
 			else
 				UpdateManager.Instance.Log("Starting updater without args...");
 				
