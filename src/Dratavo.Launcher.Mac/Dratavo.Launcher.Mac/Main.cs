@@ -155,15 +155,15 @@ namespace Dratavo.Updater
 				{
 					base.InvokeOnMainThread(delegate
 					{
-						 var result = new NSAlert()
+						 var alert = new NSAlert()
 							{
 								MessageText = "This install of Dratavo has become corrupted. Would you like to download it again?",
 								AlertStyle = NSAlertStyle.Critical,
 							};
-						result.AddButton("Yes");
-						result.AddButton("No");
+						alert.AddButton("Yes");
+						alert.AddButton("No");
 						
-						var buttonClick = result.RunModal();
+						var buttonClick = alert.RunModal();
 						
 						if (buttonClick == 1000)
 						{
